@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace EvmeVia.WpfTools
+{
+    /// <summary>
+    /// Interaction logic for UserControl.AccessLevelManagerTitleBarElement.xaml
+    /// </summary>
+    public partial class AccessLevelManagerTitleBarElement : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent loads the paired XAML, which declares no content.
+        /// </summary>
+        public AccessLevelManagerTitleBarElement()
+        {
+            InitializeComponent();
+        }
+    }
+}
