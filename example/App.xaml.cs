@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EvmeVia.WpfTools.Example
+{
+    public partial class App : Application
+    {
+    }
+}
