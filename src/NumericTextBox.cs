@@ -207,7 +207,7 @@ namespace EvmeVia.WpfTools
                 // swallowed.
                 if (!_isUserInput && !string.IsNullOrWhiteSpace(Text) && double.Parse(_lastGoodValue, CultureInfo.InvariantCulture) == double.Parse(Text, CultureInfo.InvariantCulture))
                 {
-                    Text = _lastGoodValue;
+                    SetCurrentValue(TextBox.TextProperty, _lastGoodValue);
                     e.Handled = true;
                 }
             }
@@ -312,6 +312,8 @@ namespace EvmeVia.WpfTools
                 else
                 {
                     finalText = finalText.Replace(',', '.');
+                    // TextChanged puts the caret here, after the pasted text.
+                    _incDecCaretPos = (selectedTextIndex != -1 ? selectedTextIndex : CaretIndex) + pastedText.Length;
                     SetCurrentValue(TextBox.TextProperty, finalText);
                     e.CancelCommand();
                 }
@@ -416,10 +418,11 @@ namespace EvmeVia.WpfTools
                 }
             }
 
-            // With Shift held, only E gets through among the keys that reach here.
+            // With Shift held, only E gets through among the character keys; Tab, Home, End and
+            // other keys keep their Shift behaviour.
             if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                if (keyChar != 'E')
+                if (keyChar != 'E' && (key.Length == 1 | tryTranslateKeyChar))
                     ignoreKey = true;
             }
 
@@ -511,16 +514,14 @@ namespace EvmeVia.WpfTools
 
                 if (controlFromIndex != -1)
                 {
-                    Text = Text.Remove(caretIndex, SelectionLength);
-                    Text = Text.Insert(caretIndex, _changeTo[controlFromIndex].ToString());
+                    Text = Text.Remove(caretIndex, SelectionLength).Insert(caretIndex, _changeTo[controlFromIndex].ToString());
                     SelectionStart = caretIndex + 1;
                     e.Handled = true;
                 }
 
                 if (tryTranslateKeyChar && controlFromIndex == -1)
                 {
-                    Text = Text.Remove(caretIndex, SelectionLength);
-                    Text = Text.Insert(caretIndex, keyChar.ToString());
+                    Text = Text.Remove(caretIndex, SelectionLength).Insert(caretIndex, keyChar.ToString());
                     SelectionStart = caretIndex + 1;
                     e.Handled = true;
                 }
@@ -653,11 +654,13 @@ namespace EvmeVia.WpfTools
                     }
                     else
                     {
-                        // Snaps to the nearest multiple of Step counted from MinValue and formats
-                        // it like the input; the text is on step only if it matches exactly. With
-                        // MinValue 0 and Step 0.5, "1.5" matches, while "1.3" becomes "1.5".
-                        double count = Math.Round((doubleValue - MinValue) / Step);
-                        formatted = (count * Step + MinValue).ToString(format, CultureInfo.InvariantCulture);
+                        // Snaps to the nearest multiple of Step counted from MinValue, or from 0
+                        // while MinValue is the lowest double, and formats it like the input; the
+                        // text is on step only if it matches exactly. With MinValue 0 and Step
+                        // 0.5, "1.5" matches, while "1.3" becomes "1.5".
+                        double stepOrigin = MinValue > Double.MinValue ? MinValue : 0;
+                        double count = Math.Round((doubleValue - stepOrigin) / Step);
+                        formatted = (count * Step + stepOrigin).ToString(format, CultureInfo.InvariantCulture);
 
                         if (formatted == fullString)
                             arLeistinas = true;
@@ -783,7 +786,8 @@ namespace EvmeVia.WpfTools
 
                 // The units digit and all fraction digits become '0' so their zeros survive;
                 // higher digits become '#' so a carry or borrow can add or drop them. "12.30"
-                // gives "#0.00". With no point, only a lone digit, optionally after '-', gets '0'.
+                // gives "#0.00". With no point, the last digit gets '0', so "10" stepped down by
+                // 10 gives "0".
                 for (int i = 0; i < strr.Length; i++)
                 {
                     if (strr[i] == '.')
@@ -791,8 +795,7 @@ namespace EvmeVia.WpfTools
                     if (_numerics.IndexOf(strr[i].ToString()) != -1)
                     {
                         if (i > decimalPos - 2 && decimalPos != -1
-                                || strr.Length == 1 && i == 0
-                                || strr.Length == 2 && strr[0] == '-' && i == 1)
+                                || decimalPos == -1 && i == strr.Length - 1)
                             str1 += "0";
                         else
                             str1 += "#";
