@@ -124,10 +124,10 @@ namespace EvmeVia.WpfTools.UserControls
         public UpdateAvailableButton()
         {
             InitializeComponent();
-            // Bindings in the XAML resolve against this control's own properties. Any inherited
-            // DataContext is replaced, so a binding set on this control from outside needs an
-            // explicit source.
-            this.DataContext = this;
+            // Bindings in the XAML resolve against this control's own properties. Only the root
+            // element's DataContext is set, so bindings set on this control from outside still
+            // resolve against the inherited DataContext.
+            this.rootGrid.DataContext = this;
         }
 
         private void updateAvailableBtn_Click(object sender, RoutedEventArgs e)
