@@ -35,7 +35,7 @@ namespace EvmeVia.WpfTools
 
 
         public static readonly DependencyProperty MainContentProperty =
-            DependencyProperty.Register("MainContent", typeof(object), typeof(object));
+            DependencyProperty.Register("MainContent", typeof(object), typeof(CameraAppSettingControl));
         public static DependencyProperty OnCommandProperty =
            DependencyProperty.Register("OnCommand", typeof(System.Windows.Input.ICommand), typeof(CameraAppSettingControl));
 
