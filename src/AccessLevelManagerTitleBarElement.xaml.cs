@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace EvmeVia.WpfTools
 {
     /// <summary>
-    /// Interaction logic for UserControl.AccessLevelManagerTitleBarElement.xaml
+    /// Interaction logic for AccessLevelManagerTitleBarElement.xaml
     /// </summary>
     public partial class AccessLevelManagerTitleBarElement : UserControl
     {

@@ -4,14 +4,14 @@ using System.Windows.Controls;
 namespace EvmeVia.WpfTools
 {
     /// <summary>
-    /// Interaction logic for EvmeViaLogoBW.xaml
+    /// Interaction logic for EvmeViaLogo.xaml
     /// </summary>
-    public partial class EvmeViaLogoBW : UserControl
+    public partial class EvmeViaLogo : UserControl
     {
         /// <summary>
         /// Loads the vector paths declared in the markup. The class has no behaviour beyond that.
         /// </summary>
-        public EvmeViaLogoBW()
+        public EvmeViaLogo()
         {
             InitializeComponent();
         }

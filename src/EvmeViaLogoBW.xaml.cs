@@ -4,14 +4,14 @@ using System.Windows.Controls;
 namespace EvmeVia.WpfTools
 {
     /// <summary>
-    /// Interaction logic for EvmeViaLogo.xaml
+    /// Interaction logic for EvmeViaLogoBW.xaml
     /// </summary>
-    public partial class EvmeViaLogo : UserControl
+    public partial class EvmeViaLogoBW : UserControl
     {
         /// <summary>
         /// Loads the vector paths declared in the markup. The class has no behaviour beyond that.
         /// </summary>
-        public EvmeViaLogo()
+        public EvmeViaLogoBW()
         {
             InitializeComponent();
         }
