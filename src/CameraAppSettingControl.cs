@@ -1,4 +1,3 @@
-using static System.Net.Mime.MediaTypeNames;
 using System.Windows;
 
 namespace EvmeVia.WpfTools
@@ -88,7 +87,7 @@ namespace EvmeVia.WpfTools
         }
         public object MainContent
         {
-            get { return (object)(GetValue(MainContentProperty)); }
+            get { return GetValue(MainContentProperty); }
             set { SetValue(MainContentProperty, value); }
         }
         public System.Windows.Input.ICommand OnCommand
@@ -112,23 +111,23 @@ namespace EvmeVia.WpfTools
             if (Template != null)
             {
 
-                System.Windows.Controls.Primitives.ToggleButton clkButton = Template.FindName("EnableButton", this) as System.Windows.Controls.Primitives.ToggleButton;
-                if (EnableButton != clkButton)
+                System.Windows.Controls.Primitives.ToggleButton enableButton = Template.FindName("EnableButton", this) as System.Windows.Controls.Primitives.ToggleButton;
+                if (EnableButton != enableButton)
                 {
-                    EnableButton = clkButton;
+                    EnableButton = enableButton;
                     EnableButton.Click += new RoutedEventHandler(EnableButton_Click);
                 }
-                System.Windows.Controls.Primitives.ToggleButton expandButton = Template.FindName("SmallExpandButton", this) as System.Windows.Controls.Primitives.ToggleButton;
-                if (SmallExpandButton != expandButton)
+                System.Windows.Controls.Primitives.ToggleButton smallExpandButton = Template.FindName("SmallExpandButton", this) as System.Windows.Controls.Primitives.ToggleButton;
+                if (SmallExpandButton != smallExpandButton)
                 {
-                    SmallExpandButton = expandButton;
+                    SmallExpandButton = smallExpandButton;
                     SmallExpandButton.Click += new RoutedEventHandler(SmallExpandButton_Click);
                 }
 
-                System.Windows.Controls.Button expButton = Template.FindName("ExpandButton", this) as System.Windows.Controls.Button;
-                if (ExpandButton != expButton)
+                System.Windows.Controls.Button expandButton = Template.FindName("ExpandButton", this) as System.Windows.Controls.Button;
+                if (ExpandButton != expandButton)
                 {
-                    ExpandButton = expButton;
+                    ExpandButton = expandButton;
                     ExpandButton.Click += new RoutedEventHandler(ExpandButton_Click);
                 }
             }
@@ -153,7 +152,7 @@ namespace EvmeVia.WpfTools
         {
             IsOn = !IsOn;
 
-            if (IsOn == true)
+            if (IsOn)
             {
                 // A missing command, or one whose CanExecute returns false, is skipped. Both calls
                 // get a new empty object rather than any state of the control.
