@@ -583,21 +583,21 @@ namespace EvmeVia.WpfTools
 
             double doubleValue = double.NaN;
 
-            bool bilangis = true;
-            bool arInrybese = false;
-            bool arLeistinas = false;
+            bool isNumber = true;
+            bool isInBounds = false;
+            bool isOnStep = false;
             string formatted = "";
 
             fullString = fullString.Replace(',', '.');
 
             if (AllowNoDecimalSeparator && fullString.Contains("."))
-                bilangis = false;
+                isNumber = false;
 
             if (AllowNoExponential && (fullString.Contains("E") || fullString.Contains("e")))
-                bilangis = false;
+                isNumber = false;
 
-            if (bilangis)
-                bilangis = double.TryParse(fullString,
+            if (isNumber)
+                isNumber = double.TryParse(fullString,
                     NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign
                     | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent
                     , CultureInfo.InvariantCulture, out doubleValue);
@@ -625,7 +625,7 @@ namespace EvmeVia.WpfTools
             // bound becomes 9.9 and the input is in range.
             if (MaxValue < double.MaxValue)
             {
-                bilangis = bilangis ? double.TryParse(MaxValue.ToString(format, CultureInfo.InvariantCulture),
+                isNumber = isNumber ? double.TryParse(MaxValue.ToString(format, CultureInfo.InvariantCulture),
                     NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign
                     | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent
                     , CultureInfo.InvariantCulture, out userMax) : false;
@@ -633,24 +633,24 @@ namespace EvmeVia.WpfTools
 
             if (MinValue > Double.MinValue)
             {
-                bilangis = bilangis ? double.TryParse(MinValue.ToString(format, CultureInfo.InvariantCulture),
+                isNumber = isNumber ? double.TryParse(MinValue.ToString(format, CultureInfo.InvariantCulture),
                     NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowTrailingSign
                     | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent
                     , CultureInfo.InvariantCulture, out userMin) : false;
             }
-            if (bilangis)
+            if (isNumber)
             {
                 // && binds tighter here, so NaN is rejected only when AllowShowNaN is false.
                 if (doubleValue > userMax || doubleValue < userMin || double.IsNaN(doubleValue) && !AllowShowNaN)
                 {
-                    arInrybese = false;
+                    isInBounds = false;
                 }
                 else
                 {
-                    arInrybese = true;
+                    isInBounds = true;
                     if (Step == 0)
                     {
-                        arLeistinas = true;
+                        isOnStep = true;
                     }
                     else
                     {
@@ -663,22 +663,22 @@ namespace EvmeVia.WpfTools
                         formatted = (count * Step + stepOrigin).ToString(format, CultureInfo.InvariantCulture);
 
                         if (formatted == fullString)
-                            arLeistinas = true;
+                            isOnStep = true;
                     }
                 }
             }
 
-            if (bilangis & arInrybese & arLeistinas)
+            if (isNumber & isInBounds & isOnStep)
             {
                 _lastGoodValue = fullString;
             }
             else
             {   
                 // Unparsable or out-of-range text flashes the background; off-step text does not.
-                if(!(bilangis & arInrybese)) // invalid input show
+                if(!(isNumber & isInBounds)) // invalid input show
                     ShowInvalidInputAsync();
 
-                if (bilangis && !arInrybese)
+                if (isNumber && !isInBounds)
                 {
                     if (OutOfBoundsAction == OutOfBoundsActions.Ignore)
                         SetCurrentValue(TextBox.TextProperty, _lastGoodValue);
@@ -695,7 +695,7 @@ namespace EvmeVia.WpfTools
                         }
                     }
                 }
-                else if (bilangis & arInrybese)
+                else if (isNumber & isInBounds)
                 {
                     // The snapped value is validated again without pushing; a pass makes it
                     // _lastGoodValue even when updateBinding is false.
@@ -720,7 +720,7 @@ namespace EvmeVia.WpfTools
             // Rewrites above can shorten the text, so the caret is clamped.
             CaretIndex = Math.Min(Text.Length, previousCaret);
 
-            bool isValid = bilangis & arInrybese & arLeistinas;
+            bool isValid = isNumber & isInBounds & isOnStep;
 
             if (isValid && updateBinding)
             {
