@@ -245,7 +245,7 @@ namespace EvmeVia.WpfTools
                 var bindingExpression = GetBindingExpression(TextProperty);
                 if (bindingExpression == null)
                     return;
-                var mode = (bindingExpression.ParentBinding).UpdateSourceTrigger;
+                var mode = bindingExpression.ParentBinding.UpdateSourceTrigger;
                 if (mode == UpdateSourceTrigger.Explicit)
                 {
                     return;
@@ -396,7 +396,7 @@ namespace EvmeVia.WpfTools
             bool ignoreKey = false;
             bool tryTranslateKeyChar = false;
 
-            int controlFromIndex = -1;
+            int changeFromIndex = -1;
 
             for (int i = 0; i < _translateFrom.Length; i++)
             {
@@ -408,13 +408,13 @@ namespace EvmeVia.WpfTools
             }
 
 
-            // The E key ends as 'E' with controlFromIndex 0, the comma key as '.' with 1.
+            // The E key ends as 'E' with changeFromIndex 0, the comma key as '.' with 1.
             for (int i = 0; i < _changeFrom.Length; i++)
             {
                 if (keyChar == _changeFrom[i])
                 {
                     keyChar = _changeTo[i];
-                    controlFromIndex = i;
+                    changeFromIndex = i;
                 }
             }
 
@@ -493,7 +493,7 @@ namespace EvmeVia.WpfTools
 
                 // E is refused until the whole text parses as a number, so it cannot lead or
                 // follow a lone "-".
-                if (keyChar == 'E' && !(double.TryParse(fullStringUpper, NumberStyles.Float, CultureInfo.InvariantCulture, out double outValue)))
+                if (keyChar == 'E' && !(double.TryParse(fullStringUpper, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
                     ignoreKey = true;
 
                 if (currentIndex == -1)
@@ -512,14 +512,14 @@ namespace EvmeVia.WpfTools
             {
                 int caretIndex = SelectionStart;
 
-                if (controlFromIndex != -1)
+                if (changeFromIndex != -1)
                 {
-                    Text = Text.Remove(caretIndex, SelectionLength).Insert(caretIndex, _changeTo[controlFromIndex].ToString());
+                    Text = Text.Remove(caretIndex, SelectionLength).Insert(caretIndex, _changeTo[changeFromIndex].ToString());
                     SelectionStart = caretIndex + 1;
                     e.Handled = true;
                 }
 
-                if (tryTranslateKeyChar && controlFromIndex == -1)
+                if (tryTranslateKeyChar && changeFromIndex == -1)
                 {
                     Text = Text.Remove(caretIndex, SelectionLength).Insert(caretIndex, keyChar.ToString());
                     SelectionStart = caretIndex + 1;
@@ -534,19 +534,19 @@ namespace EvmeVia.WpfTools
         private void NumericTextBox_IncrementDecimalOnKeyDown(object sender, KeyEventArgs e)
         {
             string key = e.Key.ToString();
-            double changeIndex = 0;
+            double change = 0;
 
             if (key == "Up")
-                changeIndex = 1.0;
+                change = 1.0;
             if (key == "PageUp")
-                changeIndex = 10.0;
+                change = 10.0;
             if (key == "Down")
-                changeIndex = -1.0;
+                change = -1.0;
             if (key == "Next")
-                changeIndex = -10.0;
+                change = -10.0;
 
-            if (changeIndex != 0)
-                IncrementDecimal(changeIndex);
+            if (change != 0)
+                IncrementDecimal(change);
         }
 
         /// <summary>
@@ -752,53 +752,52 @@ namespace EvmeVia.WpfTools
         /// </summary>
         void IncrementDecimal(double change)
         {
-            int myCaret = CaretIndex;
+            int digitIndex = CaretIndex;
             int oldCaretIndex = CaretIndex;
             string text = Text;
 
             if (text.Length == 0)
                 return;
 
-            if (myCaret != 0)
-                myCaret--;
+            if (digitIndex != 0)
+                digitIndex--;
 
-            if (text[myCaret] == '-')
-                myCaret++;
+            if (text[digitIndex] == '-')
+                digitIndex++;
 
-            if (myCaret >= text.Length)
+            if (digitIndex >= text.Length)
                 return;
 
-            char cc = text[myCaret];
-            int v;
-            int oldvv = 0;
+            char digitChar = text[digitIndex];
+            int magnitudeShift = 0;
 
-            bool bil = Int32.TryParse(cc.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out v);
-            if (bil)
+            bool isDigit = Int32.TryParse(digitChar.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out _);
+            if (isDigit)
             {
-                string strr = text.Substring(0, myCaret + 1);
+                string prefix = text.Substring(0, digitIndex + 1);
 
-                if (strr.ToUpperInvariant().Contains("E"))
+                if (prefix.ToUpperInvariant().Contains("E"))
                     return;
 
-                int decimalPos = strr.IndexOf(".");
+                int decimalPos = prefix.IndexOf(".");
 
-                string str1 = "";
+                string prefixFormat = "";
 
                 // The units digit and all fraction digits become '0' so their zeros survive;
                 // higher digits become '#' so a carry or borrow can add or drop them. "12.30"
                 // gives "#0.00". With no point, the last digit gets '0', so "10" stepped down by
                 // 10 gives "0".
-                for (int i = 0; i < strr.Length; i++)
+                for (int i = 0; i < prefix.Length; i++)
                 {
-                    if (strr[i] == '.')
-                        str1 += ".";
-                    if (_numerics.IndexOf(strr[i].ToString()) != -1)
+                    if (prefix[i] == '.')
+                        prefixFormat += ".";
+                    if (_numerics.IndexOf(prefix[i].ToString()) != -1)
                     {
                         if (i > decimalPos - 2 && decimalPos != -1
-                                || decimalPos == -1 && i == strr.Length - 1)
-                            str1 += "0";
+                                || decimalPos == -1 && i == prefix.Length - 1)
+                            prefixFormat += "0";
                         else
-                            str1 += "#";
+                            prefixFormat += "#";
 
                     }
                 }
@@ -808,14 +807,14 @@ namespace EvmeVia.WpfTools
                 // Place value of the last prefix digit: "12.34" has two fraction digits, so 10^-2
                 // = 0.01.
                 if (decimalPos != -1)
-                    baseChangeValue = 1.0 * Math.Pow(10, -(strr.Length - decimalPos - 1));
+                    baseChangeValue = Math.Pow(10, -(prefix.Length - decimalPos - 1));
 
-                bool bl = Double.TryParse(strr,
+                bool isParsed = Double.TryParse(prefix,
                         NumberStyles.Number, CultureInfo.InvariantCulture, out double thisDecimal);
 
                 double oldValue = thisDecimal;
 
-                if (bl)
+                if (isParsed)
                 {
                     thisDecimal = thisDecimal + baseChangeValue * change;
 
@@ -824,30 +823,30 @@ namespace EvmeVia.WpfTools
                         // A borrow that loses a digit, as 10.5 down to 9.5, gives a difference of
                         // 1 and drops one leading format character, unless the format would then
                         // start at the point.
-                        oldvv = (int)(Math.Floor(Math.Log10(oldValue)) - Math.Floor(Math.Log10(thisDecimal)));
+                        magnitudeShift = (int)(Math.Floor(Math.Log10(oldValue)) - Math.Floor(Math.Log10(thisDecimal)));
                         // Log10 of zero or a negative value gives -infinity or NaN; a cast that
                         // lands on int.MinValue or int.MaxValue counts as no shift.
-                        if (oldvv == Int32.MinValue || oldvv == Int32.MaxValue)
-                            oldvv = 0;
+                        if (magnitudeShift == Int32.MinValue || magnitudeShift == Int32.MaxValue)
+                            magnitudeShift = 0;
 
-                        if (oldvv > 0 && str1.Substring(1, 1) != ".")
-                            str1 = str1.Substring(oldvv);
+                        if (magnitudeShift > 0 && prefixFormat.Substring(1, 1) != ".")
+                            prefixFormat = prefixFormat.Substring(magnitudeShift);
                     }
-                    string newval = thisDecimal.ToString(str1, CultureInfo.InvariantCulture);
+                    string newPrefix = thisDecimal.ToString(prefixFormat, CultureInfo.InvariantCulture);
 
-                    string xx = newval + text.Substring(myCaret + 1);
+                    string newText = newPrefix + text.Substring(digitIndex + 1);
                 
-                    SetCurrentValue(TextBox.TextProperty, xx);
+                    SetCurrentValue(TextBox.TextProperty, newText);
                 }
             }
             // The caret keeps its distance from the end: "10.5" to "9.5" with the caret at 4 moves
             // it to 3, never below 0.
             CaretIndex = oldCaretIndex;
 
-            int up = oldCaretIndex + Text.Length - text.Length;
-            if (up > 0)
+            int newCaretIndex = oldCaretIndex + Text.Length - text.Length;
+            if (newCaretIndex > 0)
             {
-                CaretIndex = up;
+                CaretIndex = newCaretIndex;
             }
             else
             {
